@@ -1,0 +1,36 @@
+namespace EnvironmentManager.Core.Models;
+
+public readonly struct VariableKey : IEquatable<VariableKey>
+{
+    public VariableKey(VariableScope scope, string name)
+    {
+        ArgumentException.ThrowIfNullOrWhiteSpace(name);
+        Scope = scope;
+        Name = name;
+    }
+
+    public VariableScope Scope { get; }
+
+    public string Name { get; }
+
+    public bool Equals(VariableKey other)
+    {
+        return Scope == other.Scope
+               && string.Equals(Name, other.Name, StringComparison.OrdinalIgnoreCase);
+    }
+
+    public override bool Equals(object? obj)
+    {
+        return obj is VariableKey other && Equals(other);
+    }
+
+    public override int GetHashCode()
+    {
+        return HashCode.Combine(Scope, StringComparer.OrdinalIgnoreCase.GetHashCode(Name));
+    }
+
+    public override string ToString()
+    {
+        return $"{Scope}:{Name}";
+    }
+}

@@ -1,0 +1,15 @@
+namespace EnvironmentManager.Core.Interaction;
+
+/// <summary>Outcome of asking the operating system to start the elevated editor launch (DevelopmentPlan.md Stage 5,
+/// DevEnvironmentDocument §7.11, IMPLEMENTATION_SPEC_NATIVE §13.5).</summary>
+public enum AdminLaunchStatus
+{
+    Started,
+
+    /// <summary>The user declined the Windows consent prompt (the OS reports
+    /// <c>ERROR_CANCELLED</c>). Distinct from <see cref="Failed"/> so the window can remain
+    /// unchanged and treat it as a normal outcome rather than an error.</summary>
+    Cancelled,
+
+    Failed,
+}

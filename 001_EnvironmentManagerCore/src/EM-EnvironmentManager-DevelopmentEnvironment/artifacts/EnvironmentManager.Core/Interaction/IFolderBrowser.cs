@@ -1,0 +1,10 @@
+namespace EnvironmentManager.Core.Interaction;
+
+/// <summary>
+/// Native folder selection seam (DevelopmentPlanNativeWindows.md Native app §2). Returns true with
+/// the chosen folder, or false when the user cancels.
+/// </summary>
+public interface IFolderBrowser
+{
+    bool TryPickFolder(string? initialPath, out string selectedPath);
+}

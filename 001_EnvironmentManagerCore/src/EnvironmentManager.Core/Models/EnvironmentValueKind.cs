@@ -1,0 +1,9 @@
+namespace EnvironmentManager.Core.Models;
+
+/// <summary>Storable value categories per ADR_0006; other registry value types are surfaced as unsupported rather than guessed.</summary>
+public enum EnvironmentValueKind
+{
+    String,
+    ExpandString,
+    Unsupported,
+}

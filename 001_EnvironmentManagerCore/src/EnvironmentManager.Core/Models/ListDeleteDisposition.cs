@@ -1,0 +1,11 @@
+namespace EnvironmentManager.Core.Models;
+
+/// <summary>What Delete should do in the record list before showing the confirmation dialog (DevelopmentPlan.md Stage 4 gates 008 and 009).</summary>
+public enum ListDeleteDisposition
+{
+    /// <summary>Add, empty selection, or another no-op context — list Delete key does nothing.</summary>
+    Ignore,
+
+    /// <summary>One or more stored rows are selected and no text widget would consume Delete for editing.</summary>
+    EnsureEditThenConfirmDelete,
+}
