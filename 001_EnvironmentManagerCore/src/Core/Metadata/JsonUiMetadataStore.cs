@@ -21,7 +21,7 @@ public sealed class JsonUiMetadataStore : IUiMetadataStore
         ArgumentException.ThrowIfNullOrWhiteSpace(directoryPath);
 
         Directory.CreateDirectory(directoryPath);
-        _filePath = Path.Combine(directoryPath, "ui-metadata.json");
+        _filePath = System.IO.Path.Combine(directoryPath, "ui-metadata.json");
         _document = LoadOrCreate();
     }
 

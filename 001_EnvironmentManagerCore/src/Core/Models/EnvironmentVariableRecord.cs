@@ -2,26 +2,32 @@ using EnvironmentManager.Core.Mutations;
 
 namespace EnvironmentManager.Core.Models;
 
+/// <summary>Immutable row shown in the record list. Values remain in the registry scope only; this profile never copies secrets to disk — metadata stores names and flags only (ADR_0008).</summary>
 public sealed class EnvironmentVariableRecord
 {
     public EnvironmentVariableRecord(
         string name,
         string value,
         VariableScope scope,
-        EnvironmentValueKind valueKind,
-        bool isFavourite,
-        bool suggestMasking,
-        string? unsupportedKindLabel = null)
+        EnvironmentValueKind valueKind = EnvironmentValueKind.String,
+        bool isFavourite = false,
+        bool isMasked = false,
+        string? unsupportedReason = null)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(name);
+
+        if (valueKind == EnvironmentValueKind.Unsupported && string.IsNullOrWhiteSpace(unsupportedReason))
+        {
+            throw new ArgumentException("Unsupported values need a diagnostic reason.", nameof(unsupportedReason));
+        }
 
         Name = name;
         Value = value ?? string.Empty;
         Scope = scope;
         ValueKind = valueKind;
         IsFavourite = isFavourite;
-        SuggestMasking = suggestMasking;
-        UnsupportedKindLabel = unsupportedKindLabel;
+        SuggestMasking = isMasked;
+        UnsupportedKindLabel = unsupportedReason;
     }
 
     public string Name { get; }
@@ -38,6 +44,7 @@ public sealed class EnvironmentVariableRecord
 
     public bool SuggestMasking { get; }
 
+    /// <summary>Set when the Registry type is not <see cref="EnvironmentValueKind.String"/> or <see cref="EnvironmentValueKind.ExpandString"/> (ADR_0006).</summary>
     public string? UnsupportedKindLabel { get; }
 
     public bool IsUnsupported => ValueKind == EnvironmentValueKind.Unsupported;

@@ -1,3 +1,5 @@
+using EnvironmentManager.Core.Mutations;
+
 namespace EnvironmentManager.Core.Models;
 
 /// <summary>

@@ -1,5 +1,6 @@
 namespace EnvironmentManager.Core.Models;
 
+/// <summary>Stable identity for favourite and metadata targeting within this profile. DevEnvironmentDocument treats the pair (scope, exact name) as durable identity.</summary>
 public readonly struct VariableKey : IEquatable<VariableKey>
 {
     public VariableKey(VariableScope scope, string name)

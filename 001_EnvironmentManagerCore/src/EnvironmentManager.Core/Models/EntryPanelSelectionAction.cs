@@ -4,6 +4,8 @@ namespace EnvironmentManager.Core.Models;
 /// it never prompts.</summary>
 public enum EntryPanelSelectionAction
 {
+    Ignore,
+
     Close,
 
     OpenEditVariable,

@@ -8,4 +8,6 @@ public enum PathDeleteDisposition
     EditText,
 
     RemoveEntries,
+
+    RemoveFolderEditorSelectionThenEdit,
 }

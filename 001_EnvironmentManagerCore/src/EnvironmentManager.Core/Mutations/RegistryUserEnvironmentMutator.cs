@@ -172,10 +172,10 @@ public sealed class RegistryUserEnvironmentMutator : IUserEnvironmentMutator, IE
             }
 
             if (!isDelete && addToFavourites)
-                _metadata.SetFavourite(new VariableKey(VariableScope.User, baseline.Name), favourite: true);
+                _metadata.SetFavourite(new VariableKey(VariableScope.User, baseline.Name), isFavourite: true);
 
             if (isDelete)
-                _metadata.SetFavourite(new VariableKey(VariableScope.User, baseline.Name), favourite: false);
+                _metadata.SetFavourite(new VariableKey(VariableScope.User, baseline.Name), isFavourite: false);
 
             var notified = _notifier.TryNotify(NotifyTimeout, out var notifyError);
 

@@ -126,7 +126,7 @@ public sealed class MainViewModel : ObservableObject
 
     public static MainViewModel CreateStage2(AppearanceSession appearance)
     {
-        var metadata = new JsonUiMetadataStore(Path.Combine(
+        var metadata = new JsonUiMetadataStore(System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "EnvironmentManager"));
         return new MainViewModel(
@@ -143,7 +143,7 @@ public sealed class MainViewModel : ObservableObject
 
     public static MainViewModel CreateStage2(IClipboardService clipboard, AppearanceSession appearance)
     {
-        var metadata = new JsonUiMetadataStore(Path.Combine(
+        var metadata = new JsonUiMetadataStore(System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "EnvironmentManager"));
         return new MainViewModel(
@@ -163,7 +163,7 @@ public sealed class MainViewModel : ObservableObject
         IUserInteraction interaction,
         AppearanceSession appearance)
     {
-        var metadata = new JsonUiMetadataStore(Path.Combine(
+        var metadata = new JsonUiMetadataStore(System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "EnvironmentManager"));
         var source = new RegistryEnvironmentVariableSource(
@@ -188,7 +188,7 @@ public sealed class MainViewModel : ObservableObject
         IFolderBrowser folderBrowser,
         AppearanceSession appearance)
     {
-        var metadata = new JsonUiMetadataStore(Path.Combine(
+        var metadata = new JsonUiMetadataStore(System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "EnvironmentManager"));
         var source = new RegistryEnvironmentVariableSource(
@@ -243,7 +243,7 @@ public sealed class MainViewModel : ObservableObject
         IUpdateService updateService = null,
         IStartMenuShortcutService startMenuShortcut = null)
     {
-        var metadata = new JsonUiMetadataStore(Path.Combine(
+        var metadata = new JsonUiMetadataStore(System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "EnvironmentManager"));
         var source = new RegistryEnvironmentVariableSource(
@@ -317,7 +317,7 @@ public sealed class MainViewModel : ObservableObject
         return new MainViewModel(
             new SampleEnvironmentVariableSource(),
             StageCapabilities.Stage1,
-            new JsonUiMetadataStore(Path.Combine(Path.GetTempPath(), "EnvironmentManager-Stage1Fixture")),
+            new JsonUiMetadataStore(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "EnvironmentManager-Stage1Fixture")),
             new NullClipboardService(),
             DisabledUserEnvironmentMutator.Instance,
             new AlwaysConfirmUserInteraction(),

@@ -303,7 +303,7 @@ public sealed class PathEditorViewModel : ObservableObject
     public bool TryHandleDeleteKey(PathDeleteKeyContext context)
     {
         var disposition = PathDeleteGesturePolicy.Decide(context, CanMutateActivePath(), SelectedEntries.Count);
-        if (disposition != PathDeleteDisposition.RemoveEntries)
+        if (disposition is not (PathDeleteDisposition.RemoveEntries or PathDeleteDisposition.RemoveFolderEditorSelectionThenEdit))
         {
             return false;
         }
@@ -740,7 +740,7 @@ public sealed class PathEditorViewModel : ObservableObject
 
             var readBackKind = result.ReadBackKind ?? EnvironmentValueKind.ExpandString;
             var readBackValue = result.ReadBackValue ?? draft;
-            _document.AcceptSaved(readBackValue, persisted: true, readBackKind);
+            _document.AcceptSaved(readBackValue, exists: true, readBackKind);
             ClearSessionHistory();
             RebuildEntries(SelectedEntry is null ? -1 : SelectedEntry.Index - 1);
             RaiseDirtyAndCommands();

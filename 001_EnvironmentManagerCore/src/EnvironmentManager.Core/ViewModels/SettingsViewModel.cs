@@ -188,7 +188,7 @@ public sealed class SettingsViewModel : ObservableObject
 
     private void ApplyUpdate()
     {
-        _updateService?.ApplyUpdate(restartApplication: true);
+        _updateService?.ApplyUpdate(restartAfterUpdate: true);
     }
 
     private void EnsureStartMenuShortcutPresent()

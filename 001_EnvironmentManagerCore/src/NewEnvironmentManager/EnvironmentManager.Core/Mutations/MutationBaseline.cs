@@ -80,8 +80,8 @@ public static class MutationConflictCheck
         if (baseline.ExpectedExists != liveExists)
         {
             var kind = liveExists
-                ? MutationFailureKind.AlreadyExists
-                : MutationFailureKind.DoesNotExist;
+                ? MutationFailureKind.Conflict
+                : MutationFailureKind.TargetMissing;
             var verb = liveExists ? "was created externally since this screen loaded" : "was removed externally since this screen loaded";
             return MutationResult.Failed(kind, $"'{baseline.Name}' {verb}. Reload before continuing.");
         }

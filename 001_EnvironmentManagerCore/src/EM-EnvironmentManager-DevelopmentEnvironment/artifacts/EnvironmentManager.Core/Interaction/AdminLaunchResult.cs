@@ -13,3 +13,6 @@ public enum AdminLaunchStatus
 
     Failed,
 }
+
+/// <summary>What the launch did, a plain message for the status bar, and the started process's id.</summary>
+public sealed record AdminLaunchResult(AdminLaunchStatus Status, string Message, int? ProcessId = null);

@@ -5,7 +5,7 @@ namespace EnvironmentManager.Core.Interaction;
 /// caller maps failure to neutral text in the Settings message label only.</summary>
 public sealed record ShortcutOpResult(
     ShortcutOpStatus Status,
-    string? ErrorMessage = null,
+    string? Message = null,
     ShortcutPresence Presence = ShortcutPresence.Absent);
 
 /// <summary>Stable/Dev Start Menu shortcut management for this build only

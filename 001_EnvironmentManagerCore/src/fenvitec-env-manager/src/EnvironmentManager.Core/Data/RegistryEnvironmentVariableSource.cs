@@ -70,8 +70,8 @@ public sealed class RegistryEnvironmentVariableSource : IEnvironmentVariableSour
             && !r.IsUnsupported);
 
         return record is null
-            ? PathRawParser.Parse(scope, string.Empty, valuePresent: false, valueKind: null)
-            : PathRawParser.Parse(scope, record.Value, valuePresent: true, record.ValueKind);
+            ? PathRawParser.Parse(scope, string.Empty, exists: false, kind: null)
+            : PathRawParser.Parse(scope, record.Value, exists: true, record.ValueKind);
     }
 
     public void Refresh()

@@ -26,7 +26,7 @@ public sealed class SampleEnvironmentVariableSource : IEnvironmentVariableSource
     {
         var record = _variables.First(r =>
             r.Scope == scope && string.Equals(r.Name, "Path", StringComparison.OrdinalIgnoreCase));
-        return PathRawParser.Parse(scope, record.Value, valuePresent: true, record.ValueKind);
+        return PathRawParser.Parse(scope, record.Value, exists: true, record.ValueKind);
     }
 
     public void Refresh() => _variables = BuildVariables();

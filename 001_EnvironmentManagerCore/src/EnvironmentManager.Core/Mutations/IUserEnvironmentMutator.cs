@@ -1,0 +1,6 @@
+namespace EnvironmentManager.Core.Mutations;
+
+/// <summary>Writes user-scope environment variables.</summary>
+public interface IUserEnvironmentMutator : IEnvironmentVariableMutator
+{
+}

@@ -1,0 +1,6 @@
+namespace EnvironmentManager.Core.Mutations;
+
+/// <summary>Writes the user PATH.</summary>
+public interface IUserPathMutator : IPathMutator
+{
+}
