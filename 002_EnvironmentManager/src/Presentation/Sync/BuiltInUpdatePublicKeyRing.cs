@@ -29,11 +29,11 @@ public sealed class BuiltInUpdatePublicKeyRing : IUpdateSigningKeyRing
     private static IReadOnlyDictionary<string, byte[]> BuildPinnedKeys()
     {
         var spki = Convert.FromBase64String(
-            "MFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAEDUsXamTWFLvTylOfgiWC4yTjnp0Quzux6mbROAR+6ZXmRblMDDsk7kos5xRN0bPopFBjaFm0oxTIV4AlU8SgxQ==");
+            UpdateManifestTrustConstants.ProductionPublicKeySpkiBase64);
 
         return new Dictionary<string, byte[]>(StringComparer.Ordinal)
         {
-            ["sample-vendor-update-2026-10"] = spki
+            [UpdateManifestTrustConstants.ProductionKeyId] = spki
         };
     }
 }
