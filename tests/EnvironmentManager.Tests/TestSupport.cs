@@ -62,7 +62,7 @@ internal sealed class Sandbox : IDisposable
     }
 
     /// <summary>Composes the standard window as CreateStage5 does.</summary>
-    public MainViewModel Standard()
+    public MainViewModel Standard(IAdminEditorLauncher? adminLauncher = null)
     {
         Metadata = new JsonUiMetadataStore(Folder);
         Source = new RegistryEnvironmentVariableSource(Metadata, scope => Open(scope, writable: false));
@@ -76,7 +76,8 @@ internal sealed class Sandbox : IDisposable
             Interaction,
             OpenAppearance(),
             new RegistryUserPathMutator(() => OpenUser(), notifier),
-            new UndoService());
+            new UndoService(),
+            adminLauncher: adminLauncher);
     }
 
     /// <summary>Composes the elevated window as CreateAdminEditor does.</summary>
