@@ -17,7 +17,7 @@ public static class FocusWhen
             "Kind",
             typeof(EntryPanelKind),
             typeof(FocusWhen),
-            new PropertyMetadata(EntryPanelKind.None, OnKindChanged));
+            new PropertyMetadata(EntryPanelKind.Closed, OnKindChanged));
 
     public static EntryPanelKind GetKind(DependencyObject obj) =>
         (EntryPanelKind)obj.GetValue(KindProperty);
@@ -73,5 +73,5 @@ public static class FocusWhen
     }
 
     private static bool IsAddKind(EntryPanelKind kind) =>
-        kind is EntryPanelKind.AddVariable or EntryPanelKind.AddPath;
+        kind is EntryPanelKind.AddVariable or EntryPanelKind.AddApiToken;
 }

@@ -93,7 +93,7 @@ public partial class PathEditorView
 
         var fullSelection = sender is TextBox box
             && box.SelectionLength == box.Text.Length;
-        var context = new PathDeleteKeyContext(PathDeleteFocusTarget.SelectedFolderTextBox, fullSelection);
+        var context = new PathDeleteKeyContext(PathDeleteFocusTarget.FolderEditor, fullSelection);
         if (vm.TryHandleDeleteKey(context))
         {
             e.Handled = true;
