@@ -218,6 +218,7 @@ public sealed class EntryPanelTests
         Assert.Equal("Delete 'EDITOR'", main.UndoDescription);
         main.UndoCommand.Execute(null);
         Assert.Equal("vim", sandbox.Read(VariableScope.User, "EDITOR"));
+        Assert.Equal(["EDITOR"], main.MyVariables.VisibleRows.Select(row => row.Name));
         main.RedoCommand.Execute(null);
         Assert.Null(sandbox.Read(VariableScope.User, "EDITOR"));
         Assert.Empty(all.VisibleRows);

@@ -86,11 +86,19 @@ public sealed class MutationRuleTests
     }
 
     [Fact]
-    public void MetadataHoldingValuesIsNotLoaded()
+    public void MetadataHoldingValuesIsNotLoadedAndCorruptMetadataOpensEmpty()
     {
         using var sandbox = new Sandbox();
         File.WriteAllText(Path.Combine(sandbox.Folder, "ui-metadata.json"), "{\"entries\":[{\"name\":\"A\",\"value\":\"secret\"}]}");
 
         Assert.Throws<InvalidOperationException>(() => new JsonUiMetadataStore(sandbox.Folder));
+
+        // A cut-off file opens the window with no favourites rather than stopping it.
+        File.WriteAllText(Path.Combine(sandbox.Folder, "ui-metadata.json"), "{\"entries\":[{\"scope\":\"User\",");
+        sandbox.Set(VariableScope.User, "EDITOR", "code");
+        var main = sandbox.Standard();
+        Assert.Empty(main.MyVariables.VisibleRows);
+        main.AllVariables.VisibleRows.Single().ToggleFavouriteCommand.Execute(null);
+        Assert.Equal(["EDITOR"], main.MyVariables.VisibleRows.Select(row => row.Name));
     }
 }

@@ -53,8 +53,20 @@ public sealed class PathEditorTests
         Assert.StartsWith("Saved user PATH.", main.StatusMessage);
         Assert.Equal("Save PATH", main.UndoDescription);
 
-        // Undo of a save puts the previous text back in the editor, unsaved.
+        // Undo of a save puts the previous text back in the editor of the PATH it saved, unsaved.
+        path.SelectSystemPathCommand.Execute(null);
         main.UndoCommand.Execute(null);
+        Assert.True(path.IsUserPath);
+        Assert.Equal(@"C:\A;%USERPROFILE%\bin;C:\A", path.RawText);
+        Assert.True(path.IsDirty);
+
+        // An undo of a variable keeps unsaved PATH edits.
+        main.AllVariables.OpenAddVariableCommand.Execute(null);
+        main.AllVariables.EntryPanel.Name = "EDITOR";
+        main.AllVariables.EntryPanel.Value = "code";
+        main.AllVariables.EntryPanel.SaveCommand.Execute(null);
+        main.UndoCommand.Execute(null);
+        Assert.Null(sandbox.Read(VariableScope.User, "EDITOR"));
         Assert.Equal(@"C:\A;%USERPROFILE%\bin;C:\A", path.RawText);
         Assert.True(path.IsDirty);
     }

@@ -107,8 +107,16 @@ public sealed class JsonUiMetadataStore : IUiMetadataStore
             throw new InvalidOperationException(
                 "UI metadata file contains forbidden value fields and will not be loaded.");
 
-        return JsonSerializer.Deserialize<MetadataDocument>(json, JsonOptions)
-               ?? new MetadataDocument();
+        try
+        {
+            return JsonSerializer.Deserialize<MetadataDocument>(json, JsonOptions)
+                   ?? new MetadataDocument();
+        }
+        catch (JsonException)
+        {
+            // Corrupt metadata degrades to no favourites and heuristic masking (IUiMetadataStore).
+            return new MetadataDocument();
+        }
     }
 
     private void Persist()

@@ -662,7 +662,8 @@ public sealed class EntryPanelViewModel : ObservableObject
                     record.Name,
                     record.Value,
                     record.ValueKind,
-                    record.Scope));
+                    record.Scope,
+                    record.IsFavourite));
                 anySucceeded = true;
             }
 
@@ -711,7 +712,8 @@ public sealed class EntryPanelViewModel : ObservableObject
                 _baseline.Name,
                 _baseline.ExpectedValue ?? string.Empty,
                 _baseline.ExpectedKind.GetValueOrDefault(),
-                _baseline.Scope));
+                _baseline.Scope,
+                _originalFavourite));
 
             _source.Refresh();
             _onMutated();

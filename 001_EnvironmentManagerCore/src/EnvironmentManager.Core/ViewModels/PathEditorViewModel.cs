@@ -465,6 +465,12 @@ public sealed class PathEditorViewModel : ObservableObject
 
     public void ApplyExternalReload()
     {
+        // Unsaved edits stay; their save is checked against the live PATH and offers a reload on a conflict.
+        if (IsDirty)
+        {
+            return;
+        }
+
         ClearSessionHistory();
         ReloadFromSource(preserveSelection: false);
     }
@@ -744,7 +750,16 @@ public sealed class PathEditorViewModel : ObservableObject
             ClearSessionHistory();
             RebuildEntries(SelectedEntry is null ? -1 : SelectedEntry.Index - 1);
             RaiseDirtyAndCommands();
-            _undo.Push(new PathChangedAction(ApplySessionRaw, beforeRaw, readBackValue));
+            // Undo and redo go back to the PATH that was saved, whichever scope is shown then.
+            var scope = ActiveScope;
+            _undo.Push(new PathChangedAction(
+                raw =>
+                {
+                    ActiveScope = scope;
+                    if (ActiveScope == scope) { ApplySessionRaw(raw); }
+                },
+                beforeRaw,
+                readBackValue));
             _source.Refresh();
             _onMutated?.Invoke();
             _reportStatus(result.Message);

@@ -81,24 +81,28 @@ public sealed class VariableDeletedAction : IUndoableAction
     private readonly VariableScope _scope;
     private readonly string _value;
     private readonly EnvironmentValueKind _kind;
+    private readonly bool _wasFavourite;
 
     public VariableDeletedAction(
         IEnvironmentVariableMutator mutator,
         string name,
         string value,
         EnvironmentValueKind kind,
-        VariableScope scope = VariableScope.User)
+        VariableScope scope = VariableScope.User,
+        bool wasFavourite = false)
     {
         _mutator = mutator ?? throw new ArgumentNullException(nameof(mutator));
         _name = name;
         _scope = scope;
         _value = value;
         _kind = kind;
+        _wasFavourite = wasFavourite;
     }
 
     public string Description => $"Delete '{_name}'";
 
-    public MutationResult Undo() => _mutator.Recreate(_scope, _name, _value, _kind, addToFavourites: false);
+    // The delete retired the favourite, so the recreate puts it back.
+    public MutationResult Undo() => _mutator.Recreate(_scope, _name, _value, _kind, addToFavourites: _wasFavourite);
 
     public MutationResult Redo()
     {
