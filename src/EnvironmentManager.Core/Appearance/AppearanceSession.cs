@@ -1,6 +1,6 @@
 namespace EnvironmentManager.Core.Appearance;
 
-/// <summary>The single place appearance choices reach the operating system (Specification_Rev6.md §"Reference implementation notes"). It starts from the stored
+/// <summary>The single place appearance choices reach the operating system. It starts from the stored
 /// preference so a restart keeps the chosen title-bar theme, and it holds the current choice so composition applies one theme without a second switch surface.</summary>
 public sealed class AppearanceSession
 {

@@ -1,6 +1,6 @@
 namespace EnvironmentManager.Core.Appearance;
 
-/// <summary>Applies a theme to the whole Windows process (Specification_Rev6.md §"Reference implementation notes", §23).
+/// <summary>Applies a theme to the whole Windows process.
 /// A headless host applies it to nothing.</summary>
 public interface IThemeApplicator
 {

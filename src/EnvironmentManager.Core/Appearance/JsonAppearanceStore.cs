@@ -2,7 +2,7 @@ using System.Text.Json;
 
 namespace EnvironmentManager.Core.Appearance;
 
-/// <summary>Single-document JSON store for the operator's theme (Specification_Rev6.md §"Reference implementation notes"). One file holds one preference; a write
+/// <summary>Single-document JSON store for the operator's theme. One file holds one preference; a write
 /// replaces it whole. Corrupt or unknown-theme content reports the default rather than failing, because the theme
 /// is cosmetic and must never block startup.</summary>
 public sealed class JsonAppearanceStore : IAppearanceStore

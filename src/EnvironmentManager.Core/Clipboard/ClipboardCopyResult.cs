@@ -2,7 +2,7 @@ namespace EnvironmentManager.Core.Clipboard;
 
 /// <summary>
 /// Outcome of a clipboard copy attempt. Callers must surface <see cref="ErrorMessage"/> via a status
-/// label or styled dialog and must not silently swallow the failure (IMPLEMENTATION_SPEC_NATIVE §13.1).
+/// label or styled dialog and must not silently swallow the failure.
 /// </summary>
 public sealed class ClipboardCopyResult
 {

@@ -2,9 +2,9 @@ namespace EnvironmentManager.Core.Clipboard;
 
 /// <summary>
 /// Outcome of a user-initiated clipboard read, used by the clipboard-width path editor's whole-path
-/// paste (DevelopmentPlanNativeWindows.md Native app §2; IMPLEMENTATION_SPEC_NATIVE §13.1). The
+/// paste. The
 /// clipboard text carries no trust value — callers parse it as editor content, never as an
-/// environment write (ADR 0017).
+/// environment write.
 /// </summary>
 public sealed class ClipboardReadResult
 {

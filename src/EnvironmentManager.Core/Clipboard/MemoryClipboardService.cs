@@ -1,8 +1,8 @@
 namespace EnvironmentManager.Core.Clipboard;
 
 /// <summary>
-/// In-memory, headless clipboard substitute for automation and fault injection
-/// (DevEnvironmentDocument §7.15; DevelopmentPlan.md Stage 7). <see cref="FailNext"/> simulates a
+/// In-memory, headless clipboard substitute for automation and fault injection.
+/// <see cref="FailNext"/> simulates a
 /// clipboard-lock failure for the next copy only.
 /// </summary>
 public sealed class MemoryClipboardService : IClipboardService

@@ -20,14 +20,14 @@ public sealed class RegistryEnvironmentVariableSource : IEnvironmentVariableSour
     public const string Stage3Banner =
         "Live Windows environment. User variables can be saved. PATH and system edits stay disabled.";
 
-    /// <summary>Stage 4 standard launch: User variables and User Path editable.</summary>
+    /// <summary>User variables and User Path editable.</summary>
     public const string Stage4Banner =
         "Live Windows environment. User variables and User PATH can be saved. System edits stay disabled.";
 
     public const string Stage5Banner =
         "";
 
-    /// <summary>Administrator editor launch (DevelopmentPlan.md Stage 8): both scopes are editable.</summary>
+    /// <summary>Administrator editor launch: both scopes are editable.</summary>
     public const string AdminEditorBanner =
         "Administrator editor (elevated). User and system variables and PATH can be edited. No values were passed on the command line.";
 

@@ -1,7 +1,6 @@
 namespace EnvironmentManager.Core.Interaction;
 
-/// <summary>Outcome of asking the operating system to start the elevated editor launch (DevelopmentPlan.md Stage 5,
-/// DevEnvironmentDocument §7.11, IMPLEMENTATION_SPEC_NATIVE §13.5).</summary>
+/// <summary>Outcome of asking the operating system to start the elevated editor launch.</summary>
 public enum AdminLaunchStatus
 {
     Started,

@@ -1,7 +1,7 @@
 namespace EnvironmentManager.Core.Interaction;
 
 /// <summary>
-/// Elevated editor launcher (DevEnvironmentDocument §7.11; DevelopmentPlan.md Stage 5).
+/// Elevated editor launcher.
 /// </summary>
 public interface IAdminEditorLauncher
 {

@@ -1,7 +1,7 @@
 namespace EnvironmentManager.Core.Interaction;
 
 /// <summary>
-/// Native folder selection seam (DevelopmentPlanNativeWindows.md Native app §2). Returns true with
+/// Native folder selection seam. Returns true with
 /// the chosen folder, or false when the user cancels.
 /// </summary>
 public interface IFolderBrowser

@@ -10,7 +10,7 @@ public interface IUiMetadataStore
 
     void SetFavourite(VariableKey key, bool isFavourite);
 
-    /// <summary>Returns the explicit reveal/mask override, or <see langword="null"/> when no durable override exists for the key (heuristic suggestion applies, §7.2).</summary>
+    /// <summary>Returns the explicit reveal/mask override, or <see langword="null"/> when no durable override exists for the key (heuristic suggestion applies).</summary>
     bool? GetMaskingOverride(VariableKey key);
 
     void SetMaskingOverride(VariableKey key, bool mask);

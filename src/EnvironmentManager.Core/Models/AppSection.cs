@@ -1,6 +1,6 @@
 namespace EnvironmentManager.Core.Models;
 
-/// <summary>Top-level workflow areas from DevelopmentPlan.md Stage 1.</summary>
+/// <summary>Top-level workflow areas of the window.</summary>
 public enum AppSection
 {
     MyVariables,

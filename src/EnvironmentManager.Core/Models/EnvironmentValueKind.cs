@@ -1,6 +1,6 @@
 namespace EnvironmentManager.Core.Models;
 
-/// <summary>Storable value categories per ADR_0006; other registry value types are surfaced as unsupported rather than guessed.</summary>
+/// <summary>Storable value categories; other registry value types are surfaced as unsupported rather than guessed.</summary>
 public enum EnvironmentValueKind
 {
     String,

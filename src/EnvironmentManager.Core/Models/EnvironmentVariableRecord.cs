@@ -2,7 +2,7 @@ using EnvironmentManager.Core.Mutations;
 
 namespace EnvironmentManager.Core.Models;
 
-/// <summary>Immutable row shown in the record list. Values remain in the registry scope only; this profile never copies secrets to disk — metadata stores names and flags only (ADR_0008).</summary>
+/// <summary>Immutable row shown in the record list. Values remain in the registry scope only; this profile never copies secrets to disk — metadata stores names and flags only.</summary>
 public sealed class EnvironmentVariableRecord
 {
     public EnvironmentVariableRecord(
@@ -44,7 +44,7 @@ public sealed class EnvironmentVariableRecord
 
     public bool SuggestMasking { get; }
 
-    /// <summary>Set when the Registry type is not <see cref="EnvironmentValueKind.String"/> or <see cref="EnvironmentValueKind.ExpandString"/> (ADR_0006).</summary>
+    /// <summary>Set when the Registry type is not <see cref="EnvironmentValueKind.String"/> or <see cref="EnvironmentValueKind.ExpandString"/>.</summary>
     public string? UnsupportedKindLabel { get; }
 
     public bool IsUnsupported => ValueKind == EnvironmentValueKind.Unsupported;

@@ -1,6 +1,6 @@
 namespace EnvironmentManager.Core.Models;
 
-/// <summary>What Delete should do in the record list before showing the confirmation dialog (DevelopmentPlan.md Stage 4 gates 008 and 009).</summary>
+/// <summary>What Delete should do in the record list before showing the confirmation dialog.</summary>
 public enum ListDeleteDisposition
 {
     /// <summary>Add, empty selection, or another no-op context — list Delete key does nothing.</summary>

@@ -1,6 +1,6 @@
 namespace EnvironmentManager.Core.Models;
 
-/// <summary>Coarse keyboard focus used by the PATH editor's Delete routing (IMPLEMENTATION_SPEC_NATIVE §15.4).</summary>
+/// <summary>Coarse keyboard focus used by the PATH editor's Delete routing.</summary>
 public enum PathDeleteFocusTarget
 {
     FolderList,

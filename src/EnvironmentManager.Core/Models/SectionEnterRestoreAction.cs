@@ -1,7 +1,6 @@
 namespace EnvironmentManager.Core.Models;
 
-/// <summary>Enter-to-edit restore classification (Specification_Rev6.md, "Enter-to-edit restore contract";
-/// DevelopmentPlan.md Stage 10 Gate S10-3; ADR_0027).</summary>
+/// <summary>Enter-to-edit restore classification.</summary>
 public enum SectionEnterRestoreAction
 {
     /// <summary>No action.</summary>

@@ -1,6 +1,6 @@
 namespace EnvironmentManager.Core.Models;
 
-/// <summary>Stable identity for favourite and metadata targeting within this profile. DevEnvironmentDocument treats the pair (scope, exact name) as durable identity.</summary>
+/// <summary>Stable identity for favourite and metadata targeting within this profile. The pair (scope, exact name) is the durable identity.</summary>
 public readonly struct VariableKey : IEquatable<VariableKey>
 {
     public VariableKey(VariableScope scope, string name)

@@ -1,6 +1,6 @@
 namespace EnvironmentManager.Core.Mutations;
 
-/// <summary>Bounded "environment values changed" notification (DevEnvironmentDocument §7.2 post-write step 5). Processes launched before the change linger with
+/// <summary>Bounded "environment values changed" notification. Processes launched before the change linger with
 /// stale values until they explicitly query environment variables again; the notification informs only processes that listen. It is reported as separate state
 /// and never as a Windows write failure.</summary>
 public interface IEnvironmentChangeNotifier

@@ -2,7 +2,7 @@ using EnvironmentManager.Core.Models;
 
 namespace EnvironmentManager.Core.Mutations;
 
-/// <summary>Typed failure classes for the mutation layer (DevEnvironmentDocument §9.5). Every editor write path reports exactly one of these; nothing is collapsed into a
+/// <summary>Typed failure classes for the mutation layer. Every editor write path reports exactly one of these; nothing is collapsed into a
 /// generic "failed" string.</summary>
 public enum MutationFailureKind
 {

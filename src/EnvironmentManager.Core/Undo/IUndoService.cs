@@ -2,7 +2,7 @@ using EnvironmentManager.Core.Mutations;
 
 namespace EnvironmentManager.Core.Undo;
 
-/// <summary>Session undo facade with visible availability for Edit-menu state (DevelopmentPlanNativeWindows.md Native app §2; Specification_Rev6.md).
+/// <summary>Session undo facade with visible availability for Edit-menu state.
 /// <see cref="Undo"/> and <see cref="Redo"/> re-check stored baselines against live data; conflicting
 /// actions are not applied.</summary>
 public interface IUndoService

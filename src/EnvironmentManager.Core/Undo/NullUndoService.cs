@@ -4,9 +4,7 @@ using System;
 namespace EnvironmentManager.Core.Undo;
 
 /// <summary>
-/// No-op <see cref="IUndoService"/> — undo never enables (S4 slice 5 ships a real
-/// stack only for the single-variable create; the remaining mutations land with
-/// their UI rows).
+/// No-op <see cref="IUndoService"/> — undo never enables.
 /// </summary>
 public sealed class NullUndoService : IUndoService
 {
@@ -14,10 +12,7 @@ public sealed class NullUndoService : IUndoService
     {
     }
 
-    public static NullUndoService Instance
-    {
-        get;
-    } = new();
+    public static NullUndoService Instance { get; } = new();
 
     public bool CanUndo => false;
     public bool CanRedo => false;

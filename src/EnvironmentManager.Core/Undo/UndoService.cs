@@ -5,7 +5,7 @@ using EnvironmentManager.Core.Mutations;
 namespace EnvironmentManager.Core.Undo;
 
 /// <summary>
-/// Undo/redo stacks for the Variables table (S4 slice 5).
+/// Undo/redo stacks for the Variables table.
 /// A new mutation clears the redo stack (conventional undo/redo).
 /// </summary>
 public sealed class UndoService : IUndoService

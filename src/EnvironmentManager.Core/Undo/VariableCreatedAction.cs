@@ -5,15 +5,9 @@ using EnvironmentManager.Core.Mutations;
 namespace EnvironmentManager.Core.Undo;
 
 /// <summary>
-/// Undo/redo for a single new variable (S4 slice 5): "Undo" deletes it, "Redo"
-/// recreates it at the same value/kind (idempotent delete→recreate). GENUINE deletion:
-/// on Undo the just-created value/kind are captured as an exact baseline and deleted
-/// — without that capture the S3c fail-closed rule correctly refuses to delete a
-/// value the mutator can't prove Manager-created. On Redo the recreate applies S3c's
-/// baseline-propagation rule: it preserves the just-deleted baseline's
-/// provable-Manager metadata, so it's a tracked create, not a one-shot denied one
-/// (forced stop S4 #2: a redo of a same-session-created value must not behave like
-/// a merely-existing user variable).
+/// Undo/redo for a single new variable: "Undo" deletes it, "Redo" recreates it at the
+/// same value/kind (idempotent delete→recreate). On Undo the just-created value/kind are
+/// captured as an exact baseline, so the delete is refused if the variable changed since.
 /// </summary>
 public sealed class VariableCreatedAction : IUndoableAction
 {
@@ -45,8 +39,7 @@ public sealed class VariableCreatedAction : IUndoableAction
     public MutationResult Undo()
     {
         // Capture the just-created value/kind exactly as the baseline, so the delete is
-        // GENUINE (not S3c's fail-closed refusal — that fires only on a writer-unknown
-        // value, of which a just-created one is never).
+        // refused if the variable changed since it was created.
         var baseline = new VariableMutationBaseline(_name, _scope, true, _value, _kind);
         return _mutator.Delete(baseline);
     }

@@ -1,7 +1,7 @@
 namespace EnvironmentManager.Core.Updates;
 
-/// <summary>Stable/Dev update capability for the in-place native channel executable (Specification_Rev6.md; DevEnvironmentDocument
-/// Update Sources; ADR_0026). Real clients and test seams implement the same status surface so the window and Help menu stay presentation-only.</summary>
+/// <summary>Stable/Dev update capability for the in-place native channel executable.
+/// Real clients and test seams implement the same status surface so the window and Help menu stay presentation-only.</summary>
 public interface IUpdateService
 {
     /// <summary>Starts the asynchronous remote version check and, if newer, the renamed executable download.

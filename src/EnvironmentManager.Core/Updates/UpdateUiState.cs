@@ -2,48 +2,29 @@ namespace EnvironmentManager.Core.Updates;
 
 /// <summary>
 /// Presentation state for the Settings → Updates card. This is the pure, testable half
-/// of the update presentation — <c>UpdateManager.GetUpdatesAsync()</c> returns
-/// <c>null</c> for "no update" and conflates a network/feed failure with genuine
-/// "up to date", so the UI needs its own immutable state that can hold a check
+/// of the update presentation: an immutable state that can also hold a check
 /// <i>failure</i>; details are kept in diagnostics rather than shown as a live error
-/// banner. The WinUI card reads this; <c>/newui/state</c> does not render the
-/// Updates card at all (the harness keeps only About's version text). See
-/// <c>docs/requirements/18-settings-panel-host.md</c> ("Settings updates and feedback").
+/// banner.
 ///
 /// Truth table:
 /// <list type="bullet">
 ///   <item><description><see cref="Idle"/> — a check hasn't run yet this session; nothing announced.</description></item>
-///   <item><description><see cref="Checking"/> — a <c>GetUpdatesAsync</c> probe is in flight.</description></item>
+///   <item><description><see cref="Checking"/> — an update check is in flight.</description></item>
 ///   <item><description><see cref="UpToDate"/> — checked; nothing newer.</description></item>
 ///   <item><description><see cref="Available"/> — checked; a newer build is on offer.</description></item>
-///   <item><description><see cref="Downloading"/> — <c>DownloadUpdateAsync</c> is in flight for an offered build.</description></item>
+///   <item><description><see cref="Downloading"/> — the download of an offered build is in flight.</description></item>
 ///   <item><description><see cref="CheckFailed"/> — the network probe itself failed. Kept distinct from
 ///   <see cref="UpToDate"/> so the card can show a calm "couldn't check" line instead of
 ///   falsely claiming "You're on the latest version" when reachability was never proven;
 ///   details remain in diagnostics.</description></item>
 /// </list>
 ///
-/// Framework-free on purpose: only <c>System.String</c>, so it's testable without WinUI
-/// and the same render metadata can be reused if a future surface (e.g. the design
-/// harness) ever wants to render it.
+/// Framework-free on purpose: only <c>System.String</c>, so it's testable without a window.
 /// </summary>
-public abstract record UpdateUiState
+/// <param name="CurrentVersion">The running build's version, snapshot at construction time — the running
+/// build never changes within a process, so it's read once rather than re-asked on every transition.</param>
+public abstract record UpdateUiState(string CurrentVersion)
 {
-    /// <summary>
-    /// <c>IUpdateService.CurrentVersionString</c>, snapshot at construction time — the
-    /// running build never changes within a process, so it's read once rather than
-    /// re-asked on every transition (and matches
-    /// <c>AboutCardControl.ApplyTexts</c>, which also reads it once).
-    /// </summary>
-    public string CurrentVersion
-    {
-        get;
-        init;
-    }
-
-    protected UpdateUiState(string CurrentVersion)
-        => this.CurrentVersion = CurrentVersion;
-
     /// <summary>
     /// The single-line version/result status shown in the card, without the separate "New
     /// version available" banner. <see cref="ReleaseNotesUrlOrNull"/> carries the optional
@@ -72,17 +53,14 @@ public abstract record UpdateUiState
     public bool CanApply => this is Available;
 
     /// <summary>
-    /// The current build's release-notes URL (from
-    /// <c>ApplicationUpdateStatus.CurrentReleaseNotesUrlString</c>), or <c>null</c>
-    /// when nothing's on offer / the feed didn't publish one — never a guessed-at URL, for the readme's "never
-    /// invent facts" requirement.
+    /// The offered build's release-notes URL, or <c>null</c> when nothing's on offer / the
+    /// feed didn't publish one — never a guessed-at URL.
     /// </summary>
     public string? ReleaseNotesUrlOrNull => this is Available available ? available.ReleaseNotesUrl : null;
 
     /// <summary>
-    /// The offered build's version string (from
-    /// <c>ApplicationUpdate.CandidateVersionString</c>) while one's available or
-    /// mid-download, or <c>null</c> otherwise.
+    /// The offered build's version string while one's available or mid-download, or
+    /// <c>null</c> otherwise.
     /// </summary>
     public string? AvailableVersionOrNull => this switch
     {
@@ -94,7 +72,7 @@ public abstract record UpdateUiState
     /// <summary>No check has run yet this session.</summary>
     public sealed record Idle(string CurrentVersion) : UpdateUiState(CurrentVersion);
 
-    /// <summary>A <c>GetUpdatesAsync</c> probe is in flight.</summary>
+    /// <summary>An update check is in flight.</summary>
     public sealed record Checking(string CurrentVersion) : UpdateUiState(CurrentVersion);
 
     /// <summary>The network probe succeeded and reported nothing newer.</summary>
@@ -102,8 +80,8 @@ public abstract record UpdateUiState
 
     /// <summary>
     /// The network probe succeeded and a newer build is on offer. <paramref name="ReleaseNotesUrl"/>
-    /// is <c>null</c> when the feed didn't publish a release-notes URL for the current
-    /// build — never a guessed-at URL, for the readme's "never invent facts" requirement.
+    /// is <c>null</c> when the feed didn't publish a release-notes URL for the offered
+    /// build — never a guessed-at URL.
     /// </summary>
     public sealed record Available(string CurrentVersion, string AvailableVersion, string? ReleaseNotesUrl)
         : UpdateUiState(CurrentVersion);
@@ -113,7 +91,7 @@ public abstract record UpdateUiState
 
     /// <summary>
     /// The network probe itself failed, which also covers a failed <i>download</i> of an
-    /// offered build — see <c>PositionerUpdateService</c> for why the two collapse here.
+    /// offered build.
     /// Distinct from <see cref="UpToDate"/> so the card
     /// can show a calm "couldn't check" line instead of falsely claiming the current
     /// version is the latest — reachability was never proven. Details remain in diagnostics.

@@ -11,7 +11,7 @@ namespace EnvironmentManager.Core.ViewModels;
 
 /// <summary>
 /// Inline editor panel for adding and editing variables and API tokens.
-/// The panel validates and saves its own draft directly (Requirement 12, 15.4).
+/// The panel validates and saves its own draft directly.
 /// </summary>
 public sealed class EntryPanelViewModel : ObservableObject
 {
@@ -35,7 +35,7 @@ public sealed class EntryPanelViewModel : ObservableObject
     private string? _warningMessage;
     private bool _nameReadOnly;
 
-    // Snapshot of the last saved/loaded values for dirty tracking (Req 18.3).
+    // Snapshot of the last saved/loaded values for dirty tracking.
     private string _originalName = string.Empty;
     private string _originalValue = string.Empty;
     private bool _originalFavourite = true;
@@ -336,11 +336,11 @@ public sealed class EntryPanelViewModel : ObservableObject
 
     public RelayCommand PasteCommand { get; }
 
-    // Add/Edit wiring (Req 15) --
+    // Add/Edit wiring --
 
     /// <summary>
     /// Opens an empty panel to create a new variable.
-    /// Does nothing when an unsaved panel blocked the open (Req 18.3).
+    /// Does nothing when an unsaved panel blocked the open.
     /// </summary>
     public void OpenAddVariable(VariableScope? preferredScope = null)
     {
@@ -355,7 +355,7 @@ public sealed class EntryPanelViewModel : ObservableObject
         CaptureOriginals();
     }
 
-    /// <summary>Opens an empty panel to create a new API token (Req 15.1).</summary>
+    /// <summary>Opens an empty panel to create a new API token.</summary>
     public void OpenAddApiToken(VariableScope? preferredScope = null)
     {
         if (!TryClose())
@@ -370,7 +370,7 @@ public sealed class EntryPanelViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Opens the panel for a selected row. Routing follows Requirements 15 and 2.3:
+    /// Opens the panel for a selected row. Routing:
     /// PATH → view-only path panel; API token → token editor; else → edit panel when persistable.
     /// </summary>
     public void OpenFromSelection(EnvironmentVariableRecord record)
@@ -432,7 +432,7 @@ public sealed class EntryPanelViewModel : ObservableObject
 
     /// <summary>
     /// Attempts to close the panel. Returns <c>false</c> when the user declined
-    /// to discard unsaved changes (Req 18.3), <c>true</c> when closed or already closed.
+    /// to discard unsaved changes, <c>true</c> when closed or already closed.
     /// </summary>
     public bool TryClose()
     {
@@ -577,7 +577,7 @@ public sealed class EntryPanelViewModel : ObservableObject
         {
             ValidationMessage = result.Message;
 
-            // External conflict (req 13.8): offer reload and retain the draft.
+            // External conflict: offer reload and retain the draft.
             var conflict = result.Failure is
                 MutationFailureKind.Conflict or MutationFailureKind.TargetMissing;
 
@@ -617,7 +617,7 @@ public sealed class EntryPanelViewModel : ObservableObject
 
 
 
-    // Delete (Req 15.3) --
+    // Delete --
 
     /// <summary>Deletes every writable row in the batch.</summary>
     public void DeleteMany(IReadOnlyList<EnvironmentVariableRecord> records)
@@ -722,7 +722,7 @@ public sealed class EntryPanelViewModel : ObservableObject
     }
 
 
-    // Path navigation & clipboard (Req 15.3, 15.5) --
+    // Path navigation & clipboard --
 
     private void EditPath()
     {
@@ -766,7 +766,7 @@ public sealed class EntryPanelViewModel : ObservableObject
         OnPropertyChanged(nameof(DisplayValue));
 
         // Default scope: system when remembered and this session can manage system
-        // variables; otherwise user session (Requirement 15.2).
+        // variables; otherwise user session.
         Scope = ResolveDefaultScope(preferredScope);
         _addToMyVariables = Scope == VariableScope.User;
         OnPropertyChanged(nameof(AddToMyVariables));

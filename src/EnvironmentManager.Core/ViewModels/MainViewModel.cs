@@ -115,7 +115,7 @@ public sealed class MainViewModel : ObservableObject
         UndoCommand = new RelayCommand(ExecuteUndo, CanCompositeUndo);
         RedoCommand = new RelayCommand(ExecuteRedo, CanCompositeRedo);
 
-        // Stage 5: administrator editor opens on All Variables → System with PATH on System.
+        // The administrator editor opens on All Variables → System with PATH on System.
         if (Capabilities.LandsOnSystemScope)
         {
             AllVariables.ActiveTab = VariableScope.System;
