@@ -247,7 +247,7 @@ public sealed class EntryPanelTests
     {
         using var sandbox = new Sandbox();
         var panel = new EntryPanelViewModel(
-            StageCapabilities.Stage2,
+            StageCapabilities.ReadOnly,
             new EnvironmentManager.Core.Data.SampleEnvironmentVariableSource(),
             DisabledUserEnvironmentMutator.Instance,
             sandbox.Clipboard,
@@ -261,6 +261,6 @@ public sealed class EntryPanelTests
 
         Assert.False(panel.SaveCommand.CanExecute(null));
         Assert.True(panel.ShowUnavailableReason);
-        Assert.Equal(StageCapabilities.Stage2.UnavailableReason, panel.UnavailableReason);
+        Assert.Equal(StageCapabilities.ReadOnly.UnavailableReason, panel.UnavailableReason);
     }
 }

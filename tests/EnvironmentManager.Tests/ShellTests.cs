@@ -47,10 +47,10 @@ public sealed class ShellTests
     }
 
     [Fact]
-    public void TheStageOneFactoryListsTheSampleFixture()
+    public void TheSampleDataFactoryListsTheSampleFixture()
     {
         using var sandbox = new Sandbox();
-        var main = MainViewModel.CreateStage1(sandbox.OpenAppearance());
+        var main = MainViewModel.CreateSampleData(sandbox.OpenAppearance());
 
         Assert.Equal("Environment Manager — sample fixture", main.WindowTitle);
         Assert.Equal("Sample data fixture. Not live Windows state.", main.DataModeBanner);

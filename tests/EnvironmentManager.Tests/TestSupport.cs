@@ -61,7 +61,7 @@ internal sealed class Sandbox : IDisposable
         return key.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames) as string;
     }
 
-    /// <summary>Composes the standard window as CreateStage5 does.</summary>
+    /// <summary>Composes the standard window as CreateStandard does.</summary>
     public MainViewModel Standard(IAdminEditorLauncher? adminLauncher = null)
     {
         Metadata = new JsonUiMetadataStore(Folder);
@@ -69,7 +69,7 @@ internal sealed class Sandbox : IDisposable
         var notifier = new Win32EnvironmentChangeNotifier();
         return new MainViewModel(
             Source,
-            StageCapabilities.Stage5,
+            StageCapabilities.Standard,
             Metadata,
             Clipboard,
             new RegistryUserEnvironmentMutator(() => OpenUser(), notifier, Metadata),

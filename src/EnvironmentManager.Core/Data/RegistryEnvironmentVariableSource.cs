@@ -14,17 +14,17 @@ public sealed class RegistryEnvironmentVariableSource : IEnvironmentVariableSour
     public const string SystemEnvironmentSubKey =
         @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
 
-    public const string Stage2Banner =
+    public const string ReadOnlyBanner =
         "Live Windows environment (read-only). Stage 2 does not save changes.";
 
-    public const string Stage3Banner =
+    public const string UserVariablesBanner =
         "Live Windows environment. User variables can be saved. PATH and system edits stay disabled.";
 
     /// <summary>User variables and User Path editable.</summary>
-    public const string Stage4Banner =
+    public const string UserVariablesAndPathBanner =
         "Live Windows environment. User variables and User PATH can be saved. System edits stay disabled.";
 
-    public const string Stage5Banner =
+    public const string StandardBanner =
         "";
 
     /// <summary>Administrator editor launch: both scopes are editable.</summary>
@@ -38,7 +38,7 @@ public sealed class RegistryEnvironmentVariableSource : IEnvironmentVariableSour
     private IReadOnlyList<EnvironmentVariableRecord> _variables = [];
 
     public RegistryEnvironmentVariableSource(IUiMetadataStore metadata)
-        : this(metadata, OpenDefaultScopeKey, Stage2Banner) { }
+        : this(metadata, OpenDefaultScopeKey, ReadOnlyBanner) { }
 
     public RegistryEnvironmentVariableSource(IUiMetadataStore metadata, string dataModeBanner)
         : this(metadata, OpenDefaultScopeKey, dataModeBanner) { }
@@ -50,7 +50,7 @@ public sealed class RegistryEnvironmentVariableSource : IEnvironmentVariableSour
     {
         _metadata = metadata ?? throw new ArgumentNullException(nameof(metadata));
         _openScopeKey = openScopeKey ?? throw new ArgumentNullException(nameof(openScopeKey));
-        _dataModeBanner = dataModeBanner ?? Stage2Banner;
+        _dataModeBanner = dataModeBanner ?? ReadOnlyBanner;
         Refresh();
     }
 

@@ -38,27 +38,25 @@ public sealed class StageCapabilities
 
     public string UnavailableReason { get; }
 
-    public static StageCapabilities Stage1 { get; } = new(
+    public static StageCapabilities SampleData { get; } = new(
         false, false, false, false, false, false,
         "Available in a later stage. This Stage 1 review build uses sample data and does not change Windows.");
 
-    public static StageCapabilities Stage2 { get; } = new(
+    public static StageCapabilities ReadOnly { get; } = new(
         false, false, false, false, false, false,
         "Available in a later stage. Stage 2 is read-only browsing and does not change Windows.");
 
-    public static StageCapabilities Stage3 { get; } = new(
+    public static StageCapabilities UserVariables { get; } = new(
         true, false, false, false, false, false,
         "PATH editing arrives in Stage 4. System changes require the administrator editor in Stage 5.");
 
-    public static StageCapabilities Stage4 { get; } = new(
+    public static StageCapabilities UserVariablesAndPath { get; } = new(
         true, false, true, false, false, false,
         "System changes require the administrator editor in Stage 5.");
 
-    public static StageCapabilities Stage5 { get; } = new(
+    public static StageCapabilities Standard { get; } = new(
         true, false, true, false, true, false,
         "System edits open in the separate administrator editor.");
-
-    public static StageCapabilities Stage6 { get; } = Stage5;
 
     public static StageCapabilities AdminEditor { get; } = new(
         true, true, true, true, false, true,

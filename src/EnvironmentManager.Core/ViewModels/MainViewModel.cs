@@ -124,7 +124,7 @@ public sealed class MainViewModel : ObservableObject
         }
     }
 
-    public static MainViewModel CreateStage2(AppearanceSession appearance)
+    public static MainViewModel CreateReadOnly(AppearanceSession appearance)
     {
         var metadata = new JsonUiMetadataStore(System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
@@ -132,8 +132,8 @@ public sealed class MainViewModel : ObservableObject
         return new MainViewModel(
             new RegistryEnvironmentVariableSource(
                 metadata,
-                "Live Windows environment (read-only). Stage 2 does not save changes."),
-            StageCapabilities.Stage2,
+                RegistryEnvironmentVariableSource.ReadOnlyBanner),
+            StageCapabilities.ReadOnly,
             metadata,
             new NullClipboardService(),
             DisabledUserEnvironmentMutator.Instance,
@@ -141,7 +141,7 @@ public sealed class MainViewModel : ObservableObject
             appearance);
     }
 
-    public static MainViewModel CreateStage2(IClipboardService clipboard, AppearanceSession appearance)
+    public static MainViewModel CreateReadOnly(IClipboardService clipboard, AppearanceSession appearance)
     {
         var metadata = new JsonUiMetadataStore(System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
@@ -149,8 +149,8 @@ public sealed class MainViewModel : ObservableObject
         return new MainViewModel(
             new RegistryEnvironmentVariableSource(
                 metadata,
-                "Live Windows environment (read-only). Stage 2 does not save changes."),
-            StageCapabilities.Stage2,
+                RegistryEnvironmentVariableSource.ReadOnlyBanner),
+            StageCapabilities.ReadOnly,
             metadata,
             clipboard,
             DisabledUserEnvironmentMutator.Instance,
@@ -158,7 +158,7 @@ public sealed class MainViewModel : ObservableObject
             appearance);
     }
 
-    public static MainViewModel CreateStage3(
+    public static MainViewModel CreateUserVariables(
         IClipboardService clipboard,
         IUserInteraction interaction,
         AppearanceSession appearance)
@@ -168,13 +168,13 @@ public sealed class MainViewModel : ObservableObject
             "EnvironmentManager"));
         var source = new RegistryEnvironmentVariableSource(
             metadata,
-            "Live Windows environment. User variables can be saved. PATH and system edits stay disabled.");
+            RegistryEnvironmentVariableSource.UserVariablesBanner);
         var notifier = new Win32EnvironmentChangeNotifier();
         var mutator = new RegistryUserEnvironmentMutator(notifier, metadata);
 
         return new MainViewModel(
             source,
-            StageCapabilities.Stage3,
+            StageCapabilities.UserVariables,
             metadata,
             clipboard,
             mutator,
@@ -182,7 +182,7 @@ public sealed class MainViewModel : ObservableObject
             appearance);
     }
 
-    public static MainViewModel CreateStage4(
+    public static MainViewModel CreateUserVariablesAndPath(
         IClipboardService clipboard,
         IUserInteraction interaction,
         IFolderBrowser folderBrowser,
@@ -193,7 +193,7 @@ public sealed class MainViewModel : ObservableObject
             "EnvironmentManager"));
         var source = new RegistryEnvironmentVariableSource(
             metadata,
-            "Live Windows environment. User variables and User PATH can be saved. System edits stay disabled.");
+            RegistryEnvironmentVariableSource.UserVariablesAndPathBanner);
         var notifier = new Win32EnvironmentChangeNotifier();
         var mutator = new RegistryUserEnvironmentMutator(notifier, metadata);
         var pathMutator = new RegistryUserPathMutator(notifier);
@@ -201,7 +201,7 @@ public sealed class MainViewModel : ObservableObject
 
         return new MainViewModel(
             source,
-            StageCapabilities.Stage4,
+            StageCapabilities.UserVariablesAndPath,
             metadata,
             clipboard,
             mutator,
@@ -212,28 +212,7 @@ public sealed class MainViewModel : ObservableObject
             folderBrowser);
     }
 
-    public static MainViewModel CreateStage6(
-        IClipboardService clipboard,
-        IUserInteraction interaction,
-        IFolderBrowser folderBrowser,
-        IAdminEditorLauncher adminLauncher,
-        AppearanceSession appearance,
-        Action onAdminEditorLaunched = null,
-        IUpdateService updateService = null,
-        IStartMenuShortcutService startMenuShortcut = null)
-    {
-        return CreateStage5(
-            clipboard,
-            interaction,
-            folderBrowser,
-            adminLauncher,
-            appearance,
-            onAdminEditorLaunched,
-            updateService,
-            startMenuShortcut);
-    }
-
-    public static MainViewModel CreateStage5(
+    public static MainViewModel CreateStandard(
         IClipboardService clipboard,
         IUserInteraction interaction,
         IFolderBrowser folderBrowser,
@@ -256,7 +235,7 @@ public sealed class MainViewModel : ObservableObject
 
         return new MainViewModel(
             source,
-            StageCapabilities.Stage5,
+            StageCapabilities.Standard,
             metadata,
             clipboard,
             mutator,
@@ -285,7 +264,7 @@ public sealed class MainViewModel : ObservableObject
         var metadata = new MemoryUiMetadataStore();
         var source = new RegistryEnvironmentVariableSource(
             metadata,
-            "Administrator editor (elevated). User and system variables and PATH can be edited. No values were passed on the command line.");
+            RegistryEnvironmentVariableSource.AdminEditorBanner);
 
         var notifier = new Win32EnvironmentChangeNotifier();
         var userVariables = new RegistryUserEnvironmentMutator(notifier, metadata);
@@ -312,11 +291,11 @@ public sealed class MainViewModel : ObservableObject
             updateService: updateService);
     }
 
-    public static MainViewModel CreateStage1(AppearanceSession appearance)
+    public static MainViewModel CreateSampleData(AppearanceSession appearance)
     {
         return new MainViewModel(
             new SampleEnvironmentVariableSource(),
-            StageCapabilities.Stage1,
+            StageCapabilities.SampleData,
             new JsonUiMetadataStore(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "EnvironmentManager-Stage1Fixture")),
             new NullClipboardService(),
             DisabledUserEnvironmentMutator.Instance,
