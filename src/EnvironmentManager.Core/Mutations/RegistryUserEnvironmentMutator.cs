@@ -46,8 +46,7 @@ public sealed class RegistryUserEnvironmentMutator : IUserEnvironmentMutator, IE
         if (!validation.CanProceed)
             return MutationResult.Failed(MutationFailureKind.Validation, validation.ErrorMessage!);
 
-        var trimmed = name.Trim();
-        var baseline = VariableMutationBaseline.ForCreate(trimmed);
+        var baseline = VariableMutationBaseline.ForCreate(name.Trim());
         return Write(baseline, value ?? string.Empty, EnvironmentValueKind.String, isDelete: false, addToFavourites);
     }
 

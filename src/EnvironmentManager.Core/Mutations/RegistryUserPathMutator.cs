@@ -107,11 +107,11 @@ public sealed class RegistryUserPathMutator : IUserPathMutator, IPathMutator
 
             var raw = key.GetValue(name, string.Empty, RegistryValueOptions.DoNotExpandEnvironmentNames);
             var text = raw as string ?? raw?.ToString() ?? string.Empty;
-            var expectedKind = kind == RegistryValueKind.ExpandString
+            var valueKind = kind == RegistryValueKind.ExpandString
                 ? EnvironmentValueKind.ExpandString
                 : EnvironmentValueKind.String;
 
-            return new LiveValue(true, text, expectedKind);
+            return new LiveValue(true, text, valueKind);
         }
 
         return new LiveValue(false, null, null);

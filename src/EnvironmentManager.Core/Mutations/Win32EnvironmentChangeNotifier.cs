@@ -27,7 +27,7 @@ public sealed class Win32EnvironmentChangeNotifier : IEnvironmentChangeNotifier
             var sendResult = SendMessageTimeout(
                 new nint(HWND_BROADCAST),
                 WM_SETTINGCHANGE,
-                (nuint)0,
+                0,
                 "Environment",
                 SMTO_ABORTIFHUNG,
                 timeoutMs,

@@ -25,14 +25,13 @@ public static class PathRawParser
             var text = segments[i];
             var oneBased = i + 1;
             int? duplicateOf = null;
-            var key = text;
-            if (firstOccurrenceByKey.TryGetValue(key, out var firstOneBased))
+            if (firstOccurrenceByKey.TryGetValue(text, out var firstOneBased))
             {
                 duplicateOf = firstOneBased;
             }
             else
             {
-                firstOccurrenceByKey[key] = oneBased;
+                firstOccurrenceByKey[text] = oneBased;
             }
 
             folders.Add(new PathFolderEntry(oneBased, text, duplicateOf));

@@ -467,8 +467,7 @@ public sealed class EntryPanelViewModel : ObservableObject
 
     private void Save()
     {
-        var chrome = Chrome;
-        if (!chrome.ShowSave)
+        if (!Chrome.ShowSave)
         {
             return;
         }

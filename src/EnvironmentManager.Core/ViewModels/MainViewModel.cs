@@ -40,16 +40,16 @@ public sealed class MainViewModel : ObservableObject
         IUpdateService updateService = null,
         IStartMenuShortcutService startMenuShortcut = null)
     {
-        ArgumentNullException.ThrowIfNull(source, nameof(source));
-        ArgumentNullException.ThrowIfNull(capabilities, nameof(capabilities));
-        ArgumentNullException.ThrowIfNull(metadata, nameof(metadata));
-        ArgumentNullException.ThrowIfNull(clipboard, nameof(clipboard));
-        ArgumentNullException.ThrowIfNull(mutator, nameof(mutator));
-        ArgumentNullException.ThrowIfNull(interaction, nameof(interaction));
-        ArgumentNullException.ThrowIfNull(appearance, nameof(appearance));
+        ArgumentNullException.ThrowIfNull(source);
+        ArgumentNullException.ThrowIfNull(capabilities);
+        ArgumentNullException.ThrowIfNull(metadata);
+        ArgumentNullException.ThrowIfNull(clipboard);
+        ArgumentNullException.ThrowIfNull(mutator);
+        ArgumentNullException.ThrowIfNull(interaction);
+        ArgumentNullException.ThrowIfNull(appearance);
         Source = source;
         Capabilities = capabilities;
-        this.Metadata = metadata;
+        Metadata = metadata;
         Mutator = mutator;
         PathMutator = pathMutator ?? DisabledUserPathMutator.Instance;
         Undo = undo ?? NullUndoService.Instance;

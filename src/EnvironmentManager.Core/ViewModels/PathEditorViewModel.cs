@@ -231,7 +231,7 @@ public sealed class PathEditorViewModel : ObservableObject
 
     public bool IsDirty => CanMutateActivePath() && _document.IsDirty;
 
-    public bool ShowSampleUnsavedCue => IsDirty;
+    public bool ShowUnsavedCue => IsDirty;
 
     public string? DataModeBanner => _source.DataModeBanner;
 
@@ -769,7 +769,7 @@ public sealed class PathEditorViewModel : ObservableObject
     private void RaiseDirtyAndCommands()
     {
         OnPropertyChanged(nameof(IsDirty));
-        OnPropertyChanged(nameof(ShowSampleUnsavedCue));
+        OnPropertyChanged(nameof(ShowUnsavedCue));
         OnPropertyChanged(nameof(RawText));
         RaiseMutationCommands();
     }

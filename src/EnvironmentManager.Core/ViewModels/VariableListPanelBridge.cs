@@ -15,9 +15,9 @@ public sealed class VariableListPanelBridge
     private readonly Action<EnvironmentVariableRecord> _openFromSelectionSync;
 
     /// <param name="panel">Panel to update on section re-entry and from delete gestures.</param>
-    /// <param name="capabilities">Row affordances from <see cref="VariableListViewModel.Capabilities"/>.</param>
-    /// <param name="openFromSelectionSync">Opens the panel from the mirrored row selection (terminal
-    /// <c>OpenFromSelection(EnvironmentVariableRecord)</c>).</param>
+    /// <param name="capabilities">Row affordances from the list's capabilities.</param>
+    /// <param name="openFromSelectionSync">Opens the panel from the mirrored row selection
+    /// (<see cref="EntryPanelViewModel.OpenFromSelection"/>).</param>
     public VariableListPanelBridge(
         EntryPanelViewModel panel,
         StageCapabilities capabilities,
