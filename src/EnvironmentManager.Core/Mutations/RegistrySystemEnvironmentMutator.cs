@@ -237,7 +237,7 @@ public sealed class RegistrySystemEnvironmentMutator : ISystemEnvironmentMutator
         }
         catch (Exception ex) when (ex is System.IO.IOException or ArgumentException or ObjectDisposedException)
         {
-            return MutationResult.Failed(MutationFailureKind.AccessDenied, $"Could not change '{baseline.Name}' ({ex.GetType().Name}).");
+            return MutationResult.Failed(MutationFailureKind.Rejected, $"Could not change '{baseline.Name}' ({ex.GetType().Name}).");
         }
         finally
         {

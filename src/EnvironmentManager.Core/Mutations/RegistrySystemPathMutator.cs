@@ -92,7 +92,7 @@ public sealed class RegistrySystemPathMutator : ISystemPathMutator, IPathMutator
         }
         catch (Exception ex) when (ex is System.IO.IOException or ArgumentException or ObjectDisposedException)
         {
-            return MutationResult.Failed(MutationFailureKind.AccessDenied, $"Could not change '{PathValueName}' ({ex.GetType().Name}).");
+            return MutationResult.Failed(MutationFailureKind.Rejected, $"Could not change '{PathValueName}' ({ex.GetType().Name}).");
         }
         finally
         {

@@ -203,7 +203,7 @@ public sealed class RegistryUserEnvironmentMutator : IUserEnvironmentMutator, IE
         }
         catch (Exception ex) when (ex is IOException or ArgumentException or ObjectDisposedException)
         {
-            return MutationResult.Failed(MutationFailureKind.AccessDenied, $"Could not change '{baseline.Name}' ({ex.GetType().Name}).");
+            return MutationResult.Failed(MutationFailureKind.Rejected, $"Could not change '{baseline.Name}' ({ex.GetType().Name}).");
         }
         finally
         {

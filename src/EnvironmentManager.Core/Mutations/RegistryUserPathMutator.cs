@@ -84,7 +84,7 @@ public sealed class RegistryUserPathMutator : IUserPathMutator, IPathMutator
         }
         catch (Exception ex) when (ex is IOException or ArgumentException or ObjectDisposedException)
         {
-            return MutationResult.Failed(MutationFailureKind.AccessDenied, $"Could not change '{PathValueName}' ({ex.GetType().Name}).");
+            return MutationResult.Failed(MutationFailureKind.Rejected, $"Could not change '{PathValueName}' ({ex.GetType().Name}).");
         }
         finally
         {

@@ -596,7 +596,7 @@ public sealed class EntryPanelViewModel : ObservableObject
         _source.Refresh();
         _onMutated();
 
-        if (IsEditing && AddToMyVariables)
+        if (IsEditing)
         {
             // Expose the read-back value as the new baseline for further edits.
             var key = new VariableKey(Scope, Name);
